@@ -1,0 +1,7 @@
+namespace Core.TourModules.DollhouseModule
+{
+    public static class DollhouseModuleConstants
+    {
+        public const float TransactionDuration = 1.5f;
+    }
+}

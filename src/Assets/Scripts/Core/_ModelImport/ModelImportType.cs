@@ -1,0 +1,7 @@
+namespace Core.Utils.ModelImport
+{
+    public enum Flow
+    {
+        Vertex, Texcoord, Face
+    }
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+namespace Core.TourBuilder
+{
+    /// <summary>
+    /// Используется для режима keep_position
+    /// </summary>
+    public class StartPointKeepPosition : IStartPoint
+    {
+        public readonly Vector3 position;
+        public Quaternion rotation;
+        Quaternion IStartPoint.rotation => rotation;
+
+        public StartPointKeepPosition(Vector3 position, Quaternion rotation)
+        {
+            this.position = position;
+            this.rotation = rotation;
+        }
+
+        /// <summary>
+        /// Сетит поворот по вертикале на 0
+        /// </summary>
+        public void ResetRotation()
+        {
+            var num = Mathf.Sqrt(rotation.y * rotation.y + rotation.w * rotation.w);
+            rotation = new Quaternion(0, rotation.y / num, 0, rotation.w / num);
+        }
+    }
+}
