@@ -21,7 +21,7 @@ namespace Core
         ISubject<Vector3> RawPointImmediately { get; }
         ISubject<TourPoint> TourPointImmediately { get; }
         ISubject<Vector3> MoveTowards { get; }
-        ISubject<TimePoint> TargetPoint { get; }
+        ISubject<TargetPoint> TargetPoint { get; }
 
         TourPoint CurrentTourPoint { get; }
         

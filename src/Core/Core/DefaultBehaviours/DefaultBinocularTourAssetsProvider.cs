@@ -2,6 +2,7 @@ using System;
 using Core.TourModules.BinocularModule;
 using Cysharp.Threading.Tasks;
 using Core.Utils;
+using System.Linq;
 using System.Threading;
 using Core.TourModules.ShadowModule;
 using Core.Utils.TourMetaDataDeserializing;

@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 
-using Cysharp.Threading.Tasks.Linq;
 using static Core.Utils.TourMetaDataDeserializing.JsonTourMetaData;
 
 namespace Core.DefaultBehaviours

@@ -24,11 +24,11 @@ namespace Core.DefaultBehaviours
                        .Select(pair => new TourPoint(pair.Value.Rotation, 
                                                      pair.Value.Position, 
                                                      id: pair.Key,
-                                                     type: pair.Value.Passways.Value,
-                                                     floorId: pair.Value.FloorId,
+                                                     passways: pair.Value.Passways.Value,
+                                                     floor: pair.Value.FloorId,
                                                      title: pair.Value.Title, 
                                                      shadows: pair.Value.Shadows, 
-                                                     audio: pair.Value.Audio))
+                                                     audioOptions: pair.Value.Audio))
                        .ToArray();
         }
     }

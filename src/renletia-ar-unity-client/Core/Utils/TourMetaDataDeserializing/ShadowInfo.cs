@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Core.TourModules.OverlayModule.Serializing;
-using JsonTourMetaData;
+using static Core.Utils.TourMetaDataDeserializing.JsonTourMetaData;
 
 namespace Core.Utils.TourMetaDataDeserializing
 {

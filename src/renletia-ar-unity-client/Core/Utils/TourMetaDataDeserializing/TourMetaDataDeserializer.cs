@@ -4,13 +4,11 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Core.TourModules.ActionModule;
 using Core.TourModules.OverlayModule;
-using Core.TourModules.OverlayModule.Serializing;
-using Core.Townhall;
 using Newtonsoft.Json;
 using UnityEngine;
-using AudioDataJson = JsonTourMetaData.AudioDataJson;
-using FloorJson = JsonTourMetaData.FloorJson;
-using Skybox = JsonTourMetaData.Skybox;
+using AudioDataJson = Core.Utils.TourMetaDataDeserializing.JsonTourMetaData.AudioDataJson;
+using FloorJson = Core.Utils.TourMetaDataDeserializing.JsonTourMetaData.FloorJson;
+using Skybox = Core.Utils.TourMetaDataDeserializing.JsonTourMetaData.Skybox;
 
 namespace Core.Utils.TourMetaDataDeserializing
 {
@@ -60,23 +58,23 @@ namespace Core.Utils.TourMetaDataDeserializing
             return new TourMetaData(
                 id: json.id,
                 title: json.title.GetForLocaleOrDefault(isoLangCode),
-                footageBaseUri: footageBaseUri,
-                tourBaseUri: tourBaseUri,
-                objPath: new Uri(footageBaseUri, json.meta_full.Model),
-                mtlPath: new Uri(footageBaseUri, json.meta_full.Mtl),
-                tourPoints: ExtractTourPoints(json.meta_full, isoLangCode),
-                isBinocularSupported: json.meta_full.binocular,
-                texturesResolutions: json.meta_full.resolutions,
-                startPoint: startSkyboxId,
-                startPointRotation: startRotation,
-                floors: ExtractFloors(footageBaseUri, json.meta_full, isoLangCode, defaultFloorNameFunc),
+                footageBaseUrl: footageBaseUri,
+                tourBaseUrl: tourBaseUri,
+                modelFileUrl: new Uri(footageBaseUri, json.meta_full.Model),
+                mtlFileUrl: new Uri(footageBaseUri, json.meta_full.Mtl),
+                points: ExtractTourPoints(json.meta_full, isoLangCode),
+                hasBinocular: json.meta_full.binocular,
+                resolutions: json.meta_full.resolutions,
+                startTourPointId: startSkyboxId,
+                startTourPointRotation: startRotation,
+                floor: ExtractFloors(footageBaseUri, json.meta_full, isoLangCode, defaultFloorNameFunc),
                 audio: json.meta_full.audio == null ? null : json.meta_full.audio.ToTourAudioDictionary(tourBaseUri),
                 overlays: OverlayDeserializer.Deserialize(json.meta_full.overlays, tourBaseUri),
                 actions: ActionDeserializer.Deserialize(json.meta_full.actions, tourBaseUri, json.id, json.title.GetForLocaleOrDefault(isoLangCode)),
                 shadows: json.meta_full.shadows,
-                shadowsMultimenu: json.meta_full.shadows_multimenu,
-                shadowsMultimenuPrice: json.meta_full.shadows_multimenu_price,
-                haveMtlFile: !string.IsNullOrEmpty(json.meta_full.Mtl)
+                shadows_multimenu: json.meta_full.shadows_multimenu,
+                shadows_multimenu_price: json.meta_full.shadows_multimenu_price,
+                hasDollhouse: !string.IsNullOrEmpty(json.meta_full.Mtl)
             );
         }
 

@@ -82,7 +82,7 @@ namespace Core.TourModules.DollhouseModule
             realSpectator = composition.RealSpectator; 
 
             {
-                ITourObject tour = composition;
+                ITourObject tour = (ITourObject)composition;
                 //на случай если тур будет пересобран
 
                 toRegular = () =>

@@ -12,7 +12,7 @@ namespace Core.TourModules.ShadowModule
         void ChangeAvailableShadows(string[] shadows);
         IObservable<ShadowInfo> ShadowsAsObservable();
         IObservable<string[]> AvailableShadowsAsObservable();
-        IObservable<(string key, Shadow value)> CompelledCurrentShadowAsObservable();
+        IObservable<(string id, Shadow shadow)> CompelledCurrentShadowAsObservable();
 
         IEnumerable<string> CurrentShadow();
 

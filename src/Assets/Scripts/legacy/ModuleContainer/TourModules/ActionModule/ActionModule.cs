@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Core.TourBuilder;
-using Core.TourModules.Abstract;
 using JetBrains.Annotations;
 
 namespace Core.TourModules.ActionModule

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Core.TourBuilder;
-using Core.TourModules.Abstract;
 using Core.Utils.TourMetaDataDeserializing;
 using Cysharp.Threading.Tasks;
 using JetBrains.Annotations;

@@ -1,10 +1,6 @@
 using System;
 using System.Threading;
 using Core.TourBuilder;
-using Core.TourModules.Abstract;
-using Core.TourModules.MoveToPointModule;
-using Core.TourModules.OrientationModule;
-using Core.UseCase;
 using Core.Utils;
 
 using Cysharp.Threading.Tasks;

@@ -1,0 +1,7 @@
+namespace Core.TourModules.ActionModule
+{
+    // Кнопка всплывающего окна действия
+    public interface IButtonActionPopup
+    {
+    }
+}

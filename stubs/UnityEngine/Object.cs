@@ -1,0 +1,63 @@
+// Стенд Unity (UnityEngine.Object): имя, hideFlags, Destroy и "поддельный null" уничтоженного объекта, как в Unity.
+namespace UnityEngine
+{
+    public enum HideFlags
+    {
+        None = 0,
+        HideInHierarchy = 1,
+        HideInInspector = 2,
+        DontSaveInEditor = 4,
+        NotEditable = 8,
+        DontSaveInBuild = 16,
+        DontUnloadUnusedAsset = 32,
+        DontSave = 52,
+        HideAndDontSave = 61
+    }
+
+    public class Object
+    {
+        public virtual string name { get; set; } = string.Empty;
+        public HideFlags hideFlags { get; set; }
+
+        // Стенд: уничтожен ли объект (в Unity это видно как сравнение с null)
+        internal bool destroyed;
+
+        public static void Destroy(Object obj)
+        {
+            if (obj is null || obj.destroyed)
+            {
+                return;
+            }
+
+            obj.destroyed = true;
+            obj.OnDestroyed();
+        }
+
+        // Стенд: что освобождает уничтожение (компоненты, дети, OnDestroy)
+        internal virtual void OnDestroyed()
+        {
+        }
+
+        public static bool operator ==(Object a, Object b)
+        {
+            bool aNull = a is null || a.destroyed;
+            bool bNull = b is null || b.destroyed;
+            if (aNull || bNull)
+            {
+                return aNull && bNull;
+            }
+
+            return ReferenceEquals(a, b);
+        }
+
+        public static bool operator !=(Object a, Object b) => !(a == b);
+
+        public static implicit operator bool(Object obj) => !(obj is null) && !obj.destroyed;
+
+        public override bool Equals(object other) => other is Object o ? this == o : other is null && destroyed;
+
+        public override int GetHashCode() => System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this);
+
+        public override string ToString() => $"{name} ({GetType().FullName})";
+    }
+}
