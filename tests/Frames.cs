@@ -14,7 +14,9 @@ using Xunit;
 
 namespace Core.Tests
 {
-    // Кадры стенда: 1/60 с; ожидание с пределом в реальном времени (разбор OBJ идёт в пуле потоков)
+    // Кадры стенда: 1/60 с; ожидание с пределом в реальном времени (разбор OBJ идёт в пуле потоков).
+    // Кадр ставит контекст цикла на поток теста: тест делает кадр до асинхронного кода проекта,
+    // иначе его продолжения уйдут в контекст xunit. В конструкторе теста кадров нет: там контекст утёк бы в xunit.
     internal static class Frames
     {
         public const float Delta = 1f / 60f;
@@ -70,6 +72,8 @@ namespace Core.Tests
                     regular.TeleportationDistance = teleportationDistance;
                 }, default, start ?? new SkyboxPoint(meta.StartTourPointId, meta.StartTourPointRotation)).AsTask();
             Frames.Until(() => build.IsCompleted);
+            // следующий кадр: новые MonoBehaviour получают Start, как в Unity
+            Frames.Run(1);
             return build.Result;
         }
 

@@ -17,6 +17,7 @@ namespace UnityEngine
 
     public sealed class GameObject : Object
     {
+        internal static readonly List<GameObject> live = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
 
         public GameObject() : this("New Game Object")
@@ -28,6 +29,7 @@ namespace UnityEngine
             this.name = name;
             transform = new Transform { gameObject = this };
             components.Add(transform);
+            live.Add(this);
         }
 
         public Transform transform { get; }
@@ -85,6 +87,7 @@ namespace UnityEngine
 
         internal override void OnDestroyed()
         {
+            live.Remove(this);
             transform.SetParent(null, true);
             foreach (var child in transform.children.ToArray())
             {

@@ -1,4 +1,6 @@
 // Стенд Unity (UnityEngine.Object): имя, hideFlags, Destroy и "поддельный null" уничтоженного объекта, как в Unity.
+using System.Linq;
+
 namespace UnityEngine
 {
     public enum HideFlags
@@ -32,6 +34,9 @@ namespace UnityEngine
             obj.destroyed = true;
             obj.OnDestroyed();
         }
+
+        public static T[] FindObjectsOfType<T>() where T : Component =>
+            GameObject.live.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToArray();
 
         // Стенд: что освобождает уничтожение (компоненты, дети, OnDestroy)
         internal virtual void OnDestroyed()

@@ -416,7 +416,7 @@ namespace Core.Utils.TourMetaDataDeserializing {
                 }
                 else {
                     item_format = "{0}" +
-                                  price.item_format.Replace("{price}", "{1}"); // Example: from "{name} - {price}₽" to "{0} - {1}₽"
+                                  price.item_format.Replace("{name}", "").Replace("{price}", "{1}"); // Example: from "{name} - {price}₽" to "{0} - {1}₽"
                 }
 
                 if (string.IsNullOrEmpty(price.total_format) || !price.total_format.Contains("{price}")) {
