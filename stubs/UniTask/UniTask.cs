@@ -12,20 +12,12 @@ namespace Cysharp.Threading.Tasks
 {
     public enum DelayType
     {
-        DeltaTime,
-        UnscaledDeltaTime,
-        Realtime
+        DeltaTime
     }
 
     public enum PlayerLoopTiming
     {
-        Initialization,
-        EarlyUpdate,
-        FixedUpdate,
-        PreUpdate,
-        Update,
-        PreLateUpdate,
-        PostLateUpdate
+        Update = 4
     }
 
     [AsyncMethodBuilder(typeof(AsyncUniTaskMethodBuilder))]

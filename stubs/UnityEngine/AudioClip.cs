@@ -41,20 +41,5 @@ namespace UnityEngine
 
             return true;
         }
-
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (this.data.Length == 0)
-            {
-                return false;
-            }
-
-            for (int i = 0; i < data.Length; i++)
-            {
-                data[i] = this.data[(offsetSamples * channels + i) % this.data.Length];
-            }
-
-            return true;
-        }
     }
 }

@@ -20,12 +20,6 @@ namespace UnityEngine
         public void Encapsulate(Vector3 point) => SetMinMax(Min(min, point), Max(max, point));
         public void Encapsulate(Bounds bounds) => SetMinMax(Min(min, bounds.min), Max(max, bounds.max));
 
-        public bool Contains(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
-        }
-
         private void SetMinMax(Vector3 lo, Vector3 hi)
         {
             extents = (hi - lo) * 0.5f;
@@ -37,7 +31,5 @@ namespace UnityEngine
 
         private static Vector3 Max(Vector3 a, Vector3 b) =>
             new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-
-        public override string ToString() => $"Center: {center}, Extents: {extents}";
     }
 }

@@ -73,8 +73,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture value) => properties[id] = value;
 
         public float GetFloat(int id) => Get<float>(id);
-        public int GetInt(int id) => Get<int>(id);
-        public Vector4 GetVector(int id) => Get<Vector4>(id);
         public Matrix4x4 GetMatrix(int id) => Get<Matrix4x4>(id);
         public Texture GetTexture(int id) => Get<Texture>(id);
 
@@ -86,9 +84,7 @@ namespace UnityEngine.Rendering
 {
     public enum CullMode
     {
-        Off = 0,
-        Front = 1,
-        Back = 2
+        Off = 0
     }
 }
 

@@ -1,6 +1,5 @@
 // Стенд Unity: Matrix4x4 (mRC — строка R, столбец C; вектор-столбец умножается справа).
 using System;
-using System.Globalization;
 using System.Runtime.CompilerServices;
 
 namespace UnityEngine
@@ -24,11 +23,6 @@ namespace UnityEngine
 
         public static Matrix4x4 zero => new Matrix4x4();
         public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-        public Vector4 GetColumn(int index) =>
-            new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-
-        public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
 
         public static Matrix4x4 Translate(Vector3 v)
         {
@@ -145,30 +139,5 @@ namespace UnityEngine
             m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
             m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
             m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-
-        // Столбцы сравниваются приближённо, как Vector4
-        public static bool operator ==(Matrix4x4 a, Matrix4x4 b) =>
-            a.GetColumn(0) == b.GetColumn(0) && a.GetColumn(1) == b.GetColumn(1) &&
-            a.GetColumn(2) == b.GetColumn(2) && a.GetColumn(3) == b.GetColumn(3);
-
-        public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);
-
-        public override bool Equals(object other) => other is Matrix4x4 m &&
-            GetColumn(0).Equals(m.GetColumn(0)) && GetColumn(1).Equals(m.GetColumn(1)) &&
-            GetColumn(2).Equals(m.GetColumn(2)) && GetColumn(3).Equals(m.GetColumn(3));
-
-        public override int GetHashCode() => (GetColumn(0), GetColumn(1), GetColumn(2), GetColumn(3)).GetHashCode();
-
-        public override string ToString()
-        {
-            var s = new System.Text.StringBuilder();
-            for (int i = 0; i < 4; i++)
-            {
-                s.AppendFormat(CultureInfo.InvariantCulture, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n",
-                    this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-            }
-
-            return s.ToString();
-        }
     }
 }

@@ -2,7 +2,6 @@
 using System;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 using StbImageSharp;
 
@@ -76,8 +75,6 @@ namespace UnityEngine.Networking
 
         public static UnityWebRequest Get(Uri uri) => new UnityWebRequest(uri, new DownloadHandler());
 
-        public static UnityWebRequest Get(string uri) => Get(new Uri(uri));
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             var operation = new UnityWebRequestAsyncOperation(this);
@@ -139,7 +136,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         public byte[] data { get; internal set; }
-        public string text => data == null ? null : Encoding.UTF8.GetString(data);
     }
 
     public static class UnityWebRequestTexture

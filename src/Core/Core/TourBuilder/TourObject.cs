@@ -135,7 +135,7 @@ namespace Core.TourBuilder
             }
             catch (InterruptionAbortException e)
             {
-                Debug.Log($"Переход к точке {point.Id} пропущен: {e}");
+                Debug.Log($"Переход к точке {point.Id} пропущен: {e.InnerException?.Message ?? e.Message}");
                 skipped.OnNext(point);
             }
             catch (OperationCanceledException)
