@@ -117,7 +117,11 @@ namespace Core.Tests
             SampleTour.AssertFace(Cube(right), CubemapFace.NegativeX, 2, 5, 200);
             Assert.Equal(1f, left.GetFloat(Shader.PropertyToID("_Alpha")));
 
-            MoveImmediately(tour, 3);
+            // немедленный переход: глаза ждут затемнения 0.5 с, как центральная панорама
+            tour.TourPointImmediately.OnNext(tour.PointController.FindPoint(3));
+            Frames.Run(20);
+            SampleTour.AssertFace(Cube(left), CubemapFace.NegativeX, 2, 5, 100);
+            Frames.Run(20);
             Assert.Equal(new[] { 3 }, noStereo);
             SampleTour.AssertFace(Cube(left), CubemapFace.PositiveY, 3, 2, 0);
             SampleTour.AssertFace(Cube(right), CubemapFace.PositiveY, 3, 2, 0);

@@ -126,9 +126,9 @@ namespace Core.TourModules.BinocularModule
             Tween10Immediately();
             if (!firstPoint)
             {
-                firstPoint = false;
                 await UniTask.Delay(TimeSpan.FromSeconds(.5f), DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
             }
+            firstPoint = false;
             MoveImmediately(point);
             Tween01Immediately();
         }
