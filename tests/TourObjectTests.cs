@@ -6,6 +6,7 @@ using Core.TourBuilder;
 using Core.TourModules;
 using Core.TourModules.ModelModule;
 using Core.TourModules.RegularModule;
+using Core.Utils.ModelImport;
 using UnityEngine;
 using Xunit;
 
@@ -44,12 +45,24 @@ namespace Core.Tests
             SampleTour.AssertFace(cube, CubemapFace.NegativeX, 1, 5, 0);
 
             MaterialController model = tour.GetModule<ModelModule>().MaterialController;
-            Assert.Equal(new[] { "floor/room1_floor", "floor/room2_floor", "wall/room1_walls", "wall/room2_walls" },
+            Assert.Equal(new[] { "floor/room1_floor", "floor/room2_floor", "wall/room1_floor", "wall/room1_walls", "wall/room2_walls" },
                 model.UsualRenderers.Select(r => r.name).OrderBy(n => n));
             Assert.Equal(new[] { "window_fake", "Wrap (_fake)" }, model.FakesRenderers.Select(r => r.name));
             Assert.All(model.UsualRenderers, r => Assert.Equal("TourMesh", r.transform.parent.name));
             Mesh walls = model.UsualRenderers.Single(r => r.name == "wall/room1_walls").GetComponent<MeshFilter>().mesh;
             Assert.Equal(8 * 3, walls.triangles.Length);
+            // v/vt/vn: координата текстуры - второе число тройки
+            Assert.Equal(new[] { new Vector2(0, 0), new Vector2(1, 0), new Vector2(1, 1) }, walls.uv.Take(3));
+
+            // разбор по строкам читает тот же файл так же, и файл из одних вершин
+            string[] lines = File.ReadAllLines(Path.Combine(SampleTour.Folder, "footage", "model.obj"));
+#pragma warning disable CS0618
+            var (objects, _) = ObjParser.ParseObjects(lines);
+            Assert.Equal(16, ObjParser.ParseObjects(lines.Where(l => l.StartsWith("v ")).ToArray()).Item2.Vertex.Count);
+#pragma warning restore CS0618
+            Assert.Equal(new[] { "wall/room1_walls", "floor/room1_floor", "wall/room1_floor", "wall/room2_walls", "floor/room2_floor", "/window_fake" },
+                objects.Select(o => $"{o.MaterialName}/{o.ObjectGroup}"));
+            Assert.Equal(new[] { 1, 2, 3, 4 }, objects[0].Polygons.Peek().Vt);
 
             Assert.Same(Spectator.transform, tour.RealSpectator.transform.parent);
             Assert.Equal(p1, tour.RealSpectator.transform.position);

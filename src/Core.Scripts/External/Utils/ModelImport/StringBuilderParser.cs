@@ -18,9 +18,9 @@ namespace Core.Utils.ModelImport
             var currentLineIndex = 0;
             result.Add(stringBuilders[currentLineIndex]);
 
-            for (var i = 0; i < data.Length; i++)
+            for (var i = 0; i <= data.Length; i++)
             {
-                if (data[i] == '\n' || data[i] == '\r')
+                if (i == data.Length || data[i] == '\n' || data[i] == '\r')
                 {
                     if (currentLineIndex != 0 || result[0].Length != 0)
                     {

@@ -174,7 +174,7 @@ namespace Core.Utils.ModelImport
             {
                 var pair = parseToken[i].Split('/');                
                 v[i - 1] = GetInt(pair[0]);
-                vt[i - 1] = GetInt(pair[2]);
+                vt[i - 1] = pair[1].Length > 0 ? GetInt(pair[1]) : 0;
             }
         
             var triangle = new Polygon(v, vt);
@@ -206,7 +206,7 @@ namespace Core.Utils.ModelImport
                     }
                 }        
                 v[i - 1] = GetInt(line[i].ToString(0, pair));
-                vt[i - 1] = GetInt(line[i].ToString(pair2 + 1, line[i].Length - pair2 - 1));;
+                vt[i - 1] = pair2 > pair + 1 ? GetInt(line[i].ToString(pair + 1, pair2 - pair - 1)) : 0;
             }
         
             var triangle = new Polygon(v, vt);

@@ -51,7 +51,7 @@ namespace Core.Utils.ModelImport
                     {
                         resultObjects.Add(currentObject);
                     
-                        currentObject = null;
+                        currentObject = new ObjectDataBuffer { ObjectGroup = currentObject.ObjectGroup, MaterialName = currentObject.MaterialName };
                     }
                 }
                 
@@ -128,7 +128,7 @@ namespace Core.Utils.ModelImport
                 {
                     vertexData.AddVertex(ObjImportUtils.GetVector3(token));
                     i++;
-                    for (; OnTheFlow(Flow.Vertex, raw[i]); i++)
+                    for (; i < raw.Length && OnTheFlow(Flow.Vertex, raw[i]); i++)
                     {
                         token = OptimizeAndCut(raw[i]);
                         vertexData.AddVertex(ObjImportUtils.GetVector3(token));
@@ -140,7 +140,7 @@ namespace Core.Utils.ModelImport
                 {
                     vertexData.AddTexCoord(ObjImportUtils.GetVector2(token));
                     i++;
-                    for (; OnTheFlow(Flow.Texcoord, raw[i]); i++)
+                    for (; i < raw.Length && OnTheFlow(Flow.Texcoord, raw[i]); i++)
                     {
                         token = OptimizeAndCut(raw[i]);
                         vertexData.AddTexCoord(ObjImportUtils.GetVector2(token));
@@ -167,7 +167,7 @@ namespace Core.Utils.ModelImport
                     i++;
                     for (; i < raw.Length && (OnTheFlow(Flow.Face, raw[i]) || IsUseless(raw[i], ref i)); i++)
                     {
-                        if (i >= raw.Length)
+                        if (i >= raw.Length || !OnTheFlow(Flow.Face, raw[i]))
                         {
                             break;
                         }
@@ -178,7 +178,7 @@ namespace Core.Utils.ModelImport
 
                     i--;
                     resultObjects.Add(currentObject);
-                    currentObject = null;
+                    currentObject = new ObjectDataBuffer { ObjectGroup = currentObject.ObjectGroup, MaterialName = currentObject.MaterialName };
                 }
                 else if (token[0] == "usemtl")
                 {
@@ -216,7 +216,7 @@ namespace Core.Utils.ModelImport
 
         private static string[] OptimizeAndCut(string line)
         {
-            return line.Trim().Replace("  ", " ").Split(' ');
+            return line.Trim().Replace("  ", " ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static bool IsUseless(string line, ref int idx)
