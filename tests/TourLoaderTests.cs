@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using Core.DefaultBehaviours;
 using Core.TourBuilder;
 using Core.TourModules.ActionModule;
 using Core.TourModules.AudioModule;
@@ -9,9 +11,12 @@ using Core.TourModules.DollhouseModule;
 using Core.TourModules.ModelModule;
 using Core.TourModules.OverlayModule;
 using Core.TourModules.RegularModule;
+using Core.TourModules.ShadowModule;
+using Core.Utils.TourMetaDataDeserializing;
 using UnityEngine;
 using Xunit;
 using Action = Core.TourModules.ActionModule.Action;
+using Shadow = Core.Utils.TourMetaDataDeserializing.JsonTourMetaData.Shadow;
 
 namespace Core.Tests
 {
@@ -73,6 +78,9 @@ namespace Core.Tests
             Assert.Equal("wall", textured.name);
             Color wallColor = ((Texture2D)textured.GetTexture(Shader.PropertyToID("_MainTex"))).GetPixels()[0];
             Assert.Equal(200, wallColor.r * 255, 3f);
+            // повторный вход в кукольном доме ничего не меняет
+            Assert.True(dollhouse.ToDollhouse().AsTask().IsCompleted);
+            Assert.Same(textured, wall.sharedMaterials.Last());
             Transform orbit = tour.RealSpectator.transform.parent;
             Assert.NotSame(tour.GetModule<RegularModule>().Spectator.transform, orbit);
             Vector3 center = bounds.GetCenterOfCircumscribedSphere();
@@ -125,6 +133,10 @@ namespace Core.Tests
             Assert.Equal(new[] { 3 }, noStereo);
             SampleTour.AssertFace(Cube(left), CubemapFace.PositiveY, 3, 2, 0);
             SampleTour.AssertFace(Cube(right), CubemapFace.PositiveY, 3, 2, 0);
+
+            // отменённая загрузка текстур глаза не продолжается
+            var provider = new DefaultBinocularTourAssetsProvider(SampleTour.Meta(), new DefaultAssetAccessor(), 1024);
+            Assert.True(provider.GetTexturesForPointLeftEyeAsync(1, new CancellationToken(true)).AsTask().IsCanceled);
         }
 
         private class Video : IAnotherSource
@@ -161,8 +173,17 @@ namespace Core.Tests
             var video = new Video();
             audio.AddAnotherSource(video);
             Assert.False(music.isPlaying);
+            tour.TourPointImmediately.OnNext(tour.PointController.FindPoint(1));
+            Assert.False(music.isPlaying);
             audio.RemoveAnotherSource(video);
             Assert.True(music.isPlaying);
+
+            // замена аудио по ключу уничтожает прежний источник
+            var manager = new AudioSourcesManager(SampleTour.Meta().Audio, new DefaultAudioModuleAssetsProvider(new DefaultAssetAccessor()));
+            AudioSource old = manager.Play("voice").AsTask().Result;
+            manager.AddTourAudio("voice", SampleTour.Meta().Audio["music"], true);
+            Assert.True(old == null);
+            manager.Dispose();
         }
 
         [Fact]
@@ -185,6 +206,16 @@ namespace Core.Tests
             loader.ShadowController.ClickShadow("night", shadows["night"]);
             MoveImmediately(tour, 3);
             SampleTour.AssertFace(Current(), CubemapFace.PositiveZ, 3, 0, 0);
+
+            // из доступных первой идёт тень с меньшим числом различий; тень без мультименю не совпадает ни в чём
+            Shadow Variant(string time, string light) =>
+                new Shadow { multichoice = new Dictionary<string, string> { ["time"] = time, ["light"] = light } };
+            var controller = new ShadowController();
+            controller.ChangeShadow(new ShadowInfo(new Dictionary<string, Shadow>
+                { ["_"] = Variant("day", "on"), ["plain"] = new Shadow(), ["dim"] = Variant("night", "off") }, null, null));
+            controller.ClickShadow("lit", Variant("night", "on"));
+            controller.ChangeAvailableShadows(new[] { "plain", "dim" });
+            Assert.Equal("dim", controller.CurrentShadow().First());
         }
 
         [Fact]

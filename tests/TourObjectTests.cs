@@ -136,18 +136,32 @@ namespace Core.Tests
             tour.MoveTowards.OnNext(Vector3.left + Vector3.up);
             Assert.Equal(90, FramesOfMove());
             Assert.Equal(2, tour.CurrentTourPoint.Id);
+
+            // у точки без переходов направление оставляет её текущей
+            var alone = new TourPoint(Quaternion.identity, p1, 1, new int[0], 1, "", new string[0]);
+            Assert.Equal(1, new TourPointController(new[] { alone }, 1).FindNearestAlongTheVector(Vector3.left).Id);
         }
 
         [Fact]
         public void TourPointImmediatelyMovesAtOnceAfterFade()
         {
             Build();
+            var fadeIns = new List<bool>();
+            tour.GetModule<RegularModule>().FadeRequestEvent += request => fadeIns.Add(request.IsFadeIn);
 
             tour.TourPointImmediately.OnNext(tour.PointController.FindPoint(3));
 
             Assert.Equal(30, FramesOfMove());
             Assert.Equal(3, tour.CurrentTourPoint.Id);
             Assert.Equal(p3, Spectator.Position);
+
+            // плавный переход, начатый во время затемнения, снимает его
+            tour.TourPointImmediately.OnNext(tour.PointController.FindPoint(1));
+            Frames.Run(10);
+            tour.RawPoint.OnNext(p2);
+            FramesOfMove();
+            Assert.Equal(2, tour.CurrentTourPoint.Id);
+            Assert.Equal(new[] { true, false, true, false }, fadeIns);
         }
 
         [Fact]

@@ -139,6 +139,11 @@ namespace Cysharp.Threading.Tasks
         public static UniTask<UnityWebRequest> ToUniTask(this UnityWebRequestAsyncOperation operation,
                                                          CancellationToken cancellationToken = default)
         {
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return new UniTask<UnityWebRequest>(Task.FromCanceled<UnityWebRequest>(cancellationToken));
+            }
+
             if (operation.isDone)
             {
                 return new UniTask<UnityWebRequest>(operation.webRequest);

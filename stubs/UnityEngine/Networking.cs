@@ -56,7 +56,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient client = new HttpClient();
 
@@ -74,6 +74,11 @@ namespace UnityEngine.Networking
         public long responseCode { get; private set; }
 
         public static UnityWebRequest Get(Uri uri) => new UnityWebRequest(uri, new DownloadHandler());
+
+        // Стенд: нативных буферов нет, освобождать нечего
+        public void Dispose()
+        {
+        }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

@@ -36,9 +36,9 @@ namespace Core.DefaultBehaviours
         }
 
         public UniTask<Texture2D[]> GetTexturesForPointLeftEyeAsync(int pointId, CancellationToken cancellationToken) 
-            => Get(pointId, true);
+            => Get(pointId, true, cancellationToken);
         public UniTask<Texture2D[]> GetTexturesForPointRightEyeAsync(int pointId, CancellationToken cancellationToken)
-            => Get(pointId, false);
+            => Get(pointId, false, cancellationToken);
 
         public void FreeTextures(int pointId, Texture2D[] leftEye, Texture2D[] rightEye)
         {

@@ -14,7 +14,7 @@ namespace Core.TourBuilder
         public readonly MeshRenderer[] UsualRenderers;
 
         private SortedDictionary<string, Material> tmpMaterials = new SortedDictionary<string, Material>();
-        private Material zMaterial = MakeZMaterial();
+        private static Material zMaterial = MakeZMaterial();
 
 
         public void AttachSharedMaterial(Material sharedMaterial)

@@ -125,6 +125,7 @@ namespace Core.TourBuilder
                     return (pair.Value, distanceComponent * 2 + angleComponent);
                 })
                 .OrderBy(tuple => tuple.Item2)
+                .DefaultIfEmpty((current, -1f))
                 .Last();
 
             if (points.Item2 < 0)

@@ -29,6 +29,8 @@ namespace Core.DefaultBehaviours
             {
                 Object.Destroy(@object);
             }
+
+            objects.Clear();
         }
     }
 }

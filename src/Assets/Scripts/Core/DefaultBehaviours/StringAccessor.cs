@@ -10,7 +10,7 @@ namespace Core.DefaultBehaviours
     {
         public static async UniTask<string> Get(Uri uri, CancellationToken cancellationToken)
         {
-            UnityWebRequest uwr = await UnityWebRequest.Get(uri)
+            using UnityWebRequest uwr = await UnityWebRequest.Get(uri)
                                                        .SendWebRequest()
                                                        .ToUniTask(cancellationToken: cancellationToken);
 

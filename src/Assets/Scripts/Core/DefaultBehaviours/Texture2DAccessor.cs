@@ -10,7 +10,7 @@ namespace Core.DefaultBehaviours
     {
         public static async UniTask<UnityEngine.Texture2D> Get(Uri uri, CancellationToken cancellationToken = default)
         {
-            UnityWebRequest uwr = await UnityWebRequestTexture.GetTexture(uri)
+            using UnityWebRequest uwr = await UnityWebRequestTexture.GetTexture(uri)
                                                               .SendWebRequest()
                                                               .ToUniTask(cancellationToken: cancellationToken);
 

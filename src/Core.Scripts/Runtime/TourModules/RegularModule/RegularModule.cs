@@ -95,6 +95,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
 
         public async UniTask OnMoveToPoint(TourPoint point, CancellationToken cancellationToken)
         {
+            t = cancellationToken;
             cancellationToken.ThrowIfCancellationRequested();
             movement.Value = true;
             var distance = (point.Position - prevPointPosition).magnitude;
@@ -127,7 +128,15 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
             else
             {
                 FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = true, Duration = 0.5f });
-                await UniTask.Delay(TimeSpan.FromSeconds(0.5), false, PlayerLoopTiming.Update, cancellationToken);
+                try
+                {
+                    await UniTask.Delay(TimeSpan.FromSeconds(0.5), false, PlayerLoopTiming.Update, cancellationToken);
+                }
+                catch (OperationCanceledException)
+                {
+                    FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = false, Duration = 0.5f });
+                    throw;
+                }
             }
 
             cancellationToken.ThrowIfCancellationRequested();

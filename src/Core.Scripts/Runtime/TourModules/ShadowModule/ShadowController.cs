@@ -139,12 +139,11 @@ namespace Core.TourModules.ShadowModule
             private int Differences(Shadow shadow)
             {
                 // Совсем мимо
-                if (reference.multichoice == null || reference.multichoice.Count == 0 
-                    || shadow.multichoice == null || shadow.multichoice.Count == 0) return 0;
+                if (reference.multichoice == null || reference.multichoice.Count == 0) return 0;
                 var diff = 0;
                 foreach (var rm in reference.multichoice)
                 {
-                    if (!shadow.multichoice.ContainsKey(rm.Key) || shadow.multichoice[rm.Key] != rm.Value)
+                    if (shadow.multichoice == null || !shadow.multichoice.ContainsKey(rm.Key) || shadow.multichoice[rm.Key] != rm.Value)
                         diff++;
                 }
                 return diff;

@@ -122,6 +122,7 @@ namespace Core.TourModules.DollhouseModule
 
         public void FreeAssets()
         {
+            compositeMaterial?.Destroy();
             if (textures == null)
             {
                 return;
@@ -169,7 +170,11 @@ namespace Core.TourModules.DollhouseModule
         {
             ApplyActionToSharedMaterials(renderer, materials =>
                                                    {
-                                                       materials.Add(compositeMaterial.Get(GetMaterialName(renderer)));
+                                                       Material material = compositeMaterial.Get(GetMaterialName(renderer));
+                                                       if (material != null)
+                                                       {
+                                                           materials.Add(material);
+                                                       }
                                                    });
         }
 
@@ -253,6 +258,16 @@ namespace Core.TourModules.DollhouseModule
                 }
                 
                 return null;
+            }
+
+            public void Destroy()
+            {
+                foreach (Material material in materials)
+                {
+                    Object.Destroy(material);
+                }
+
+                materials.Clear();
             }
 
             public void SetAlpha(float value)

@@ -98,9 +98,6 @@ namespace Core.TourModules.DollhouseModule
             {
                 regularModule.CacnelAll();
                 Debug.Log($"1 {strategy}");
-                strategy = new DollhouseMaterialStrategyForBatchedMeshes(model.MaterialController, assets);
-                strategy.EnableMaterial();
-                Debug.Log("2");
                 Token.ThrowIfCancellationRequested();
                 Debug.Log("3");
 
@@ -110,6 +107,10 @@ namespace Core.TourModules.DollhouseModule
                 {
                     return;
                 }
+
+                strategy = new DollhouseMaterialStrategyForBatchedMeshes(model.MaterialController, assets);
+                strategy.EnableMaterial();
+                Debug.Log("2");
 
                 transactionState.Value = DollhouseModuleTransactionState.ToDollhouseBegin;
 

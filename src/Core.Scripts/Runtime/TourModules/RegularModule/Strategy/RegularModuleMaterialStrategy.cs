@@ -65,6 +65,8 @@ namespace Core.TourModules.RegularModule
 
         public void Dispose()
         {
+            FreeTextures?.Invoke(previousState.Textures);
+            UnityEngine.Object.Destroy(previousState.Cubemap);
             FreeTextures?.Invoke(currentState.Textures);
             UnityEngine.Object.Destroy(currentState.Cubemap);
             UnityEngine.Object.Destroy(RegularMaterial);

@@ -43,7 +43,10 @@ namespace Core.TourModules.AudioModule
 
             currentOptions = point.AudioOptions;
             
-            PlayAudioInPoint();
+            if (anotherSources.Count == 0)
+            {
+                PlayAudioInPoint();
+            }
         }
 
         private void PauseAll()

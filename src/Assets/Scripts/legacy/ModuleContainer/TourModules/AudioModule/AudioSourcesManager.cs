@@ -31,6 +31,13 @@ namespace Core.TourModules.AudioModule
                 if (!replace) return;
 
                 this.tourAudio[key] = tourAudio;
+                if (sources.TryGetValue(key, out var source))
+                {
+                    assets.FreeClip(source.clip);
+                    UnityEngine.Object.Destroy(source.gameObject);
+                }
+
+                CancelLooping(key);
                 sources.Remove(key);
 
                 return;
@@ -62,6 +69,7 @@ namespace Core.TourModules.AudioModule
             //Если за время загрузки клипа, добавили аудио уже и в источники, то берем его
             if (sources.ContainsKey(name))
             {
+                assets.FreeClip(clip);
                 return sources[name];
             }
             

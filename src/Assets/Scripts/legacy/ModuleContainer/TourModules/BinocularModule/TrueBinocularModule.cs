@@ -48,6 +48,7 @@ namespace Core.TourModules.BinocularModule
         private void MoveImmediately(TourPoint point)
         {
             FreeBinocularCubemapData(dataToFreeBuffer);
+            dataToFreeBuffer = null;
             binocularMaterialStrategy.ApplyCubemaps(dataBuffer.Left, dataBuffer.Right, point.Rotation);
         }
 
@@ -162,6 +163,7 @@ namespace Core.TourModules.BinocularModule
             FreeBinocularCubemapData(dataToFreeBuffer);
             FreeBinocularCubemapData(dataBuffer);
             boxController.Dispose();
+            base.Dispose();
         }
     }
 }

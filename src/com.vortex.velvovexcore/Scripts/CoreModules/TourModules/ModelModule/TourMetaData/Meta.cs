@@ -415,8 +415,7 @@ namespace Core.Utils.TourMetaDataDeserializing {
                     item_format = DefaultItemFormat;
                 }
                 else {
-                    item_format = "{0}" +
-                                  price.item_format.Replace("{name}", "").Replace("{price}", "{1}"); // Example: from "{name} - {price}₽" to "{0} - {1}₽"
+                    item_format = price.item_format.Replace("{name}", "{0}").Replace("{price}", "{1}"); // Example: from "{name} - {price}₽" to "{0} - {1}₽"
                 }
 
                 if (string.IsNullOrEmpty(price.total_format) || !price.total_format.Contains("{price}")) {
