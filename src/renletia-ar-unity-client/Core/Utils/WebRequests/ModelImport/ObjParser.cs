@@ -216,7 +216,7 @@ namespace Core.Utils.ModelImport
 
         private static string[] OptimizeAndCut(string line)
         {
-            return line.Trim().Replace("  ", " ").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            return line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         private static bool IsUseless(string line, ref int idx)
