@@ -105,7 +105,7 @@ namespace Core.TourBuilder
             
             var flatDirection = new Vector3(direction.x, 0, direction.z).normalized;
 
-            var points = Points
+            var best = Points
                 .Where(pair => current.Passways.Contains(pair.Value.Id))
                 .Select(pair =>
                 {
@@ -128,10 +128,10 @@ namespace Core.TourBuilder
                 .DefaultIfEmpty((current, -1f))
                 .Last();
 
-            if (points.Item2 < 0)
+            if (best.Item2 < 0)
                 return current;
 
-            return points.Item1;
+            return best.Item1;
         }
 
         private static float SqrDistance(Vector3 a, Vector3 b)
@@ -145,9 +145,9 @@ namespace Core.TourBuilder
 
         private static float FlatSqrDistance(Vector2 flat, Vector3 point)
         {
-            var dix = flat.x - point.x;
-            var dij = flat.y - point.z;
-            return dix * dix + dij * dij;
+            var dx = flat.x - point.x;
+            var dz = flat.y - point.z;
+            return dx * dx + dz * dz;
         }
     }
 }

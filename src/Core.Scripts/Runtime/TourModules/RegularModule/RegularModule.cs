@@ -27,7 +27,7 @@ namespace Core.TourModules.RegularModule
         public ISubject<Vector2> RotateSpectator = new Subject<Vector2>();
         public ISubject<(Quaternion, float)> SmoothRotateSpectator = new Subject<(Quaternion, float)>();
 
-        public void CacnelAll()
+        public void CancelAll()
         {
             try
             {
@@ -68,7 +68,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
             SmoothRotateSpectator.Subscribe(value => Spectator.SmoothRotate(value.Item1, value.Item2));
         }
 
-        public IObservable<bool> MovementStatusObservable => movement.Do(_ => t?.ThrowIfCancellationRequested());
+        public IObservable<bool> MovementStatusObservable => movement.Do(_ => moveToken?.ThrowIfCancellationRequested());
 
         public void AttachToSpectator(Transform attachable)
         {
@@ -95,7 +95,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
 
         public async UniTask OnMoveToPoint(TourPoint point, CancellationToken cancellationToken)
         {
-            t = cancellationToken;
+            moveToken = cancellationToken;
             cancellationToken.ThrowIfCancellationRequested();
             movement.Value = true;
             var distance = (point.Position - prevPointPosition).magnitude;
@@ -118,7 +118,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
 
         public async UniTask OnMoveToPointImmediately(TourPoint point, CancellationToken cancellationToken = default)
         {
-            t = cancellationToken;
+            moveToken = cancellationToken;
             cancellationToken.ThrowIfCancellationRequested();
             movement.Value = true;
             if (firstPoint)
@@ -150,7 +150,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
 
         private async UniTask MoveSmoothly(TourPoint point, float moveDurationInSec, CancellationToken cancellationToken)
         {
-            t = cancellationToken;
+            moveToken = cancellationToken;
             cancellationToken.ThrowIfCancellationRequested();
                 moveSmoothlySubject.OnNext(true);
                 cancellationToken.ThrowIfCancellationRequested();
@@ -191,10 +191,10 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
         }
 
         private Texture2D[] texturesBuffer;
-        private CancellationToken? t = null;
+        private CancellationToken? moveToken = null;
         public async UniTask GetInterruption(TourPoint point, CancellationToken cancellationToken)
         {
-            t = cancellationToken;
+            moveToken = cancellationToken;
             try
             {
                 cancellationToken.ThrowIfCancellationRequested();

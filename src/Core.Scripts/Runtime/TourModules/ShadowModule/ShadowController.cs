@@ -102,9 +102,9 @@ namespace Core.TourModules.ShadowModule
                 var available = new List<(string id, Shadow shadow)>();
                 foreach (var availableId in availableShadowsSubject.Value)
                 {
-                    if (shadowsSubject.Value.shadows.TryGetValue(availableId, out var exAvailableShadow))
+                    if (shadowsSubject.Value.shadows.TryGetValue(availableId, out var availableShadow))
                     {
-                        available.Add((availableId, exAvailableShadow));
+                        available.Add((availableId, availableShadow));
                     }
                 }
 
@@ -113,7 +113,7 @@ namespace Core.TourModules.ShadowModule
                 for (int i = 0; i < available.Count; i++)
                 {
                     compelledCurrentShadowSubject.OnNext(available[i]);
-                    yield return available[i].Item1;
+                    yield return available[i].id;
                 }
             }
             compelledCurrentShadowSubject.OnNext(defaultShadow);

@@ -110,9 +110,9 @@ namespace Core.Utils.TourMetaDataDeserializing
                 .Where(pair => !pair.Value.disabled)
                 .Select(pair =>
                 {
-                    var points = int.Parse(pair.Key);
-                    var ways = passways.ContainsKey(points) ? passways[points].ToArray() : new int[0];
-                    return new KeyValuePair<int, TourMetaData.TourPoint>(points,
+                    var pointId = int.Parse(pair.Key);
+                    var ways = passways.ContainsKey(pointId) ? passways[pointId].ToArray() : new int[0];
+                    return new KeyValuePair<int, TourMetaData.TourPoint>(pointId,
                         new TourMetaData.TourPoint
                         {
                             Title = pair.Value.title != null ? pair.Value.title.Value.GetForLocaleOrDefault(isoLangCode) : string.Empty,

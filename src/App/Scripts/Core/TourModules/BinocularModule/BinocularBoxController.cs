@@ -33,13 +33,13 @@ namespace Core.TourModules.BinocularModule
 
         private static GameObject CreateBox(string name, Material material, LayerMask layer)
         {
-            var sphere = GameObject.CreatePrimitive(PrimitiveType.Cube);
-            sphere.name = name;
-            UnityEngine.Object.Destroy(sphere.GetComponent<Collider>());
-            sphere.GetComponent<MeshRenderer>().material = material;
-            sphere.gameObject.layer = layer;
-            sphere.transform.localScale = Vector3.one * 5;
-            return sphere;
+            var box = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            box.name = name;
+            UnityEngine.Object.Destroy(box.GetComponent<Collider>());
+            box.GetComponent<MeshRenderer>().material = material;
+            box.gameObject.layer = layer;
+            box.transform.localScale = Vector3.one * 5;
+            return box;
         }
 
         public void Dispose()

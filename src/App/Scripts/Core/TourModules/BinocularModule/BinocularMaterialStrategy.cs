@@ -14,41 +14,41 @@ namespace Core.TourModules.BinocularModule
         public BinocularMaterialStrategy()
         {
             Shader binocularShader = Shader.Find("Velvovex/BinocularCubemapProjector");
-            LeftValue = new Material(binocularShader);
-            RightValue = new Material(binocularShader);
+            LeftMaterial = new Material(binocularShader);
+            RightMaterial = new Material(binocularShader);
         }
 
-        public Material LeftValue { get; }
-        public Material RightValue { get; }
+        public Material LeftMaterial { get; }
+        public Material RightMaterial { get; }
 
         public void Dispose()
         {
-            UnityEngine.Object.Destroy(LeftValue);
-            UnityEngine.Object.Destroy(RightValue);
+            UnityEngine.Object.Destroy(LeftMaterial);
+            UnityEngine.Object.Destroy(RightMaterial);
         }
 
         public void UpdatePosition(Vector3 left, Vector3 right)
         {
-            LeftValue.SetVector(prop_position, left);
-            RightValue.SetVector(prop_position, right);
+            LeftMaterial.SetVector(prop_position, left);
+            RightMaterial.SetVector(prop_position, right);
         }
 
         public void ApplyCubemaps(Cubemap leftCubemap, Cubemap rightCubemap, Quaternion quaternion)
         {
-            LeftValue.SetTexture(prop_cube, leftCubemap);
-            RightValue.SetTexture(prop_cube, rightCubemap);
+            LeftMaterial.SetTexture(prop_cube, leftCubemap);
+            RightMaterial.SetTexture(prop_cube, rightCubemap);
 
             Matrix4x4 matrix = TourCubemapRotationToMatrix.Execute(quaternion);
-            LeftValue.SetMatrix(prop_matrix, matrix);
-            RightValue.SetMatrix(prop_matrix, matrix);
+            LeftMaterial.SetMatrix(prop_matrix, matrix);
+            RightMaterial.SetMatrix(prop_matrix, matrix);
 
             SetAlpha(0);
         }
 
         public void SetAlpha(float value)
         {
-            LeftValue.SetFloat(prop_alpha, value);
-            RightValue.SetFloat(prop_alpha, value);
+            LeftMaterial.SetFloat(prop_alpha, value);
+            RightMaterial.SetFloat(prop_alpha, value);
         }
     }
 }

@@ -7,11 +7,11 @@ namespace Core.TourModules.BinocularModule
         public Transform leftEye;
         public Transform rightEye;
 
-        public BinocularMaterialStrategy mat;
+        public BinocularMaterialStrategy strategy;
 
         void LateUpdate()
         {
-            mat.UpdatePosition(leftEye.position, rightEye.position);
+            strategy.UpdatePosition(leftEye.position, rightEye.position);
         }
     }
 }

@@ -146,7 +146,7 @@ namespace Core.TourModules.DollhouseModule
             foreach (MeshRenderer renderer in renderers)
             {
                 renderer.enabled = true;
-                AddSharedMaterialForRenederer(renderer);
+                AddSharedMaterialForRenderer(renderer);
             }
         }
 
@@ -154,11 +154,11 @@ namespace Core.TourModules.DollhouseModule
         {
             foreach (MeshRenderer renderer in renderers)
             {
-                RemoveSharedMaterialForRenederer(renderer);
+                RemoveSharedMaterialForRenderer(renderer);
             }
         }
 
-        private void RemoveSharedMaterialForRenederer(MeshRenderer renderer)
+        private void RemoveSharedMaterialForRenderer(MeshRenderer renderer)
         {
             ApplyActionToSharedMaterials(renderer, materials =>
                                                    {
@@ -166,7 +166,7 @@ namespace Core.TourModules.DollhouseModule
                                                    });
         }
 
-        private void AddSharedMaterialForRenederer(MeshRenderer renderer)
+        private void AddSharedMaterialForRenderer(MeshRenderer renderer)
         {
             ApplyActionToSharedMaterials(renderer, materials =>
                                                    {

@@ -96,12 +96,12 @@ namespace Core.TourModules.DollhouseModule
         {
             try
             {
-                regularModule.CacnelAll();
+                regularModule.CancelAll();
                 Debug.Log($"1 {strategy}");
                 Token.ThrowIfCancellationRequested();
                 Debug.Log("3");
 
-                regularModule.CacnelAll();
+                regularModule.CancelAll();
                 
                 if (transactionState.Value != DollhouseModuleTransactionState.ToRegularEnd)
                 {
@@ -120,17 +120,17 @@ namespace Core.TourModules.DollhouseModule
                 PullingAssets.Value = true;
                 await strategy.PullAssets(Token);
 
-                regularModule.CacnelAll();
+                regularModule.CancelAll();
 
                 PullingAssets.Value = false;
 
 
                 await UniTask.Delay(TimeSpan.FromMilliseconds(DelayBeforeTweenInMs), cancellationToken: Token);
-                await ToDollhouse0(Token);
+                await AnimateToDollhouse(Token);
                 
                 transactionState.Value = DollhouseModuleTransactionState.ToDollhouseEnd;
 
-                regularModule.CacnelAll();
+                regularModule.CancelAll();
 
                 Token.ThrowIfCancellationRequested();
 
@@ -161,7 +161,7 @@ namespace Core.TourModules.DollhouseModule
             try
             {
                 await UniTask.WhenAll(
-                        ToRegular0(point, Token),
+                        AnimateToRegular(point, Token),
                         strategy.Tween10(Token)
                 );
             }
@@ -207,7 +207,7 @@ namespace Core.TourModules.DollhouseModule
             strategy?.FreeAssets();
         }
 
-        private async UniTask ToDollhouse0(CancellationToken cancellationToken)
+        private async UniTask AnimateToDollhouse(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             model.MaterialController.DisableFakes();
@@ -221,7 +221,7 @@ namespace Core.TourModules.DollhouseModule
             cancellationToken.ThrowIfCancellationRequested();
         }
 
-        private async UniTask ToRegular0(TourPoint point, CancellationToken cancellationToken)
+        private async UniTask AnimateToRegular(TourPoint point, CancellationToken cancellationToken)
         {
             
            

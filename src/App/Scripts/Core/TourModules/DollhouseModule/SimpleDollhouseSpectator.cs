@@ -66,13 +66,13 @@ namespace Core.TourModules.DollhouseModule
 
         public void RotateAroundOrigin(Vector2 amount)
         {
-            bool AllowUpDownRotation( float value,  float acclr)
+            bool AllowUpDownRotation( float value,  float delta)
             {
                 if (! (value > LowLimit && value < HighLimit))
                 {
-                    if (! (value < LowLimit && acclr > 0))    
+                    if (! (value < LowLimit && delta > 0))    
                     {
-                        return value > HighLimit && acclr < 0;
+                        return value > HighLimit && delta < 0;
                     }
                 }
                 return true; 

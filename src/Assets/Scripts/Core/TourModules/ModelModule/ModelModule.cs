@@ -65,13 +65,13 @@ namespace Core.TourModules.ModelModule
             aabb = new Aabb();
             List<Bounds> boundsBuffer = new List<Bounds>(meshes.Length);
 
-            var t = root.transform;
+            var parent = root.transform;
             foreach (Mesh mesh in meshes)
             {
                 var go = new GameObject(mesh.name);
                 go.AddComponent<MeshFilter>().mesh = mesh;
                 var meshCollider=  go.AddComponent<MeshCollider>();
-                go.transform.parent = t;
+                go.transform.parent = parent;
                 
                 if (!mesh.name.EndsWith("_glass"))
                     go.AddComponent<MeshRenderer>();

@@ -22,8 +22,8 @@ namespace Core.TourBuilder
         /// </summary>
         public void ResetRotation()
         {
-            var num = Mathf.Sqrt(rotation.y * rotation.y + rotation.w * rotation.w);
-            rotation = new Quaternion(0, rotation.y / num, 0, rotation.w / num);
+            var magnitude = Mathf.Sqrt(rotation.y * rotation.y + rotation.w * rotation.w);
+            rotation = new Quaternion(0, rotation.y / magnitude, 0, rotation.w / magnitude);
         }
     }
 }

@@ -144,18 +144,18 @@ namespace Core.Utils.ModelImport
 
             for (var i = 1; i < line.Count; i++)
             {
-                var pair = 0;
+                var slash = 0;
                 for (var j = 0; j < line[i].Length; j++)
                 {
                     if (line[i][j] == '/')
                     {
-                        pair = j;
+                        slash = j;
                         break;
                     }
                 }
 
-                v[i - 1] = GetInt(line[i].ToString(0, pair));
-                vt[i - 1] = GetInt(line[i].ToString(pair + 1, line[i].Length - pair - 1));
+                v[i - 1] = GetInt(line[i].ToString(0, slash));
+                vt[i - 1] = GetInt(line[i].ToString(slash + 1, line[i].Length - slash - 1));
             }
         
             var triangle = new Polygon(v, vt);
@@ -188,25 +188,25 @@ namespace Core.Utils.ModelImport
  
             for (var i = 1; i < line.Count; i++)
             {
-                var pair = 0;
-                var pair2 = 0;
+                var slash = 0;
+                var secondSlash = 0;
                 for (var j = 0; j < line[i].Length; j++)
                 {
                     if (line[i][j] == '/')
                     {
-                        if (pair == 0)
+                        if (slash == 0)
                         {
-                            pair = j;
+                            slash = j;
                         }
                         else
                         {
-                            pair2 = j;
+                            secondSlash = j;
                             break;
                         }
                     }
                 }        
-                v[i - 1] = GetInt(line[i].ToString(0, pair));
-                vt[i - 1] = pair2 > pair + 1 ? GetInt(line[i].ToString(pair + 1, pair2 - pair - 1)) : 0;
+                v[i - 1] = GetInt(line[i].ToString(0, slash));
+                vt[i - 1] = secondSlash > slash + 1 ? GetInt(line[i].ToString(slash + 1, secondSlash - slash - 1)) : 0;
             }
         
             var triangle = new Polygon(v, vt);
@@ -248,15 +248,15 @@ namespace Core.Utils.ModelImport
         /// </summary>
         public static Polygon GetPolygon(List<StringBuilder> line)
         {
-            var dash = 0;
+            var slashes = 0;
             for (var i = 0; i < line[1].Length; i++)
             {
                 if (line[1][i] == '/')
                 {
-                    dash++;                    
+                    slashes++;                    
                 }
             }
-            switch (dash)
+            switch (slashes)
             {
                 case 0:
                 {

@@ -221,13 +221,13 @@ namespace Core.Utils.ModelImport
 
         private static bool IsUseless(string line, ref int idx)
         {
-            var el = string.IsNullOrEmpty(line) || line[0] == 's';
-            if (el)
+            var useless = string.IsNullOrEmpty(line) || line[0] == 's';
+            if (useless)
             {
                 idx++;
             }
 
-            return el;
+            return useless;
         }
     }
 }

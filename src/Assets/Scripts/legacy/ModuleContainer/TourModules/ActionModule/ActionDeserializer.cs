@@ -12,18 +12,18 @@ namespace Core.TourModules.ActionModule
         {
             if (actions is null) return null;
 
-            var list = new Dictionary<string, Action>();
+            var result = new Dictionary<string, Action>();
             foreach (var (key, value) in actions)
             {
                 if (value is null) continue;
 
-                var result = Action.CreateAction(value, baseUri, tourId, title);
-                if (result is null) continue;
+                var action = Action.CreateAction(value, baseUri, tourId, title);
+                if (action is null) continue;
                 
-                list.Add(key, result);
+                result.Add(key, action);
             }
 
-            return list;
+            return result;
         }
     }
 }

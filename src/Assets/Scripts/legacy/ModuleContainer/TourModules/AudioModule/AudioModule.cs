@@ -89,7 +89,7 @@ namespace Core.TourModules.AudioModule
 
         private void AnotherSourceChanged(IAnotherSource add, IAnotherSource remove)
         {
-            var oldCountSourceAndTrue = anotherSources.Count > 0;
+            var hadAnotherSources = anotherSources.Count > 0;
 
             if (add is { } && !anotherSources.Contains(add))
             {
@@ -106,14 +106,14 @@ namespace Core.TourModules.AudioModule
                 return;
             }
 
-            var newCountSourceAndTrue = anotherSources.Count > 0;
+            var hasAnotherSources = anotherSources.Count > 0;
             
-            if (oldCountSourceAndTrue == newCountSourceAndTrue)
+            if (hadAnotherSources == hasAnotherSources)
             {
                 return;
             }
 
-            if (newCountSourceAndTrue)
+            if (hasAnotherSources)
             {
                 PauseAll();
             }

@@ -99,9 +99,9 @@ namespace Core.TourModules.AudioModule
         private CancellationToken CreateLooping(string audioKey)
         {
             CancelLooping(audioKey);
-            var sts = new CancellationTokenSource();
-            cts.Add(audioKey, sts);
-            return sts.Token;
+            var tokenSource = new CancellationTokenSource();
+            cts.Add(audioKey, tokenSource);
+            return tokenSource.Token;
         }
 
         public async void PlayLoop(string audioKey, float pause = 0)
@@ -181,16 +181,16 @@ namespace Core.TourModules.AudioModule
 
         public void Dispose()
         {
-            foreach (var ass in sources.Values)
+            foreach (var source in sources.Values)
             {
-                assets.FreeClip(ass.clip);
-                UnityEngine.Object.Destroy(ass.gameObject);
+                assets.FreeClip(source.clip);
+                UnityEngine.Object.Destroy(source.gameObject);
             }
             sources.Clear();
 
-            foreach (var i in cts.Values)
+            foreach (var tokenSource in cts.Values)
             {
-                i.Cancel();
+                tokenSource.Cancel();
             }
             cts.Clear();
         }

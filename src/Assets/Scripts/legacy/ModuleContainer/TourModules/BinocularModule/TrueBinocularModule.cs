@@ -35,10 +35,10 @@ namespace Core.TourModules.BinocularModule
             var strategyPositionUpdater = env.CreateGameObject("TrueBinocularModule::BinocularMaterialStrategyPositionUpdater").AddComponent<BinocularMaterialStrategyPositionUpdater>();
             strategyPositionUpdater.leftEye = leftEyeTransform;
             strategyPositionUpdater.rightEye = rightEyeTransform;
-            strategyPositionUpdater.mat = this.binocularMaterialStrategy;
+            strategyPositionUpdater.strategy = this.binocularMaterialStrategy;
             
             this.boxController = new BinocularBoxController(leftBoxLayer, rightBoxLayer, leftEyeTransform, rightEyeTransform,
-            this.binocularMaterialStrategy.LeftValue, this.binocularMaterialStrategy.RightValue);
+            this.binocularMaterialStrategy.LeftMaterial, this.binocularMaterialStrategy.RightMaterial);
         }
 
         public void Bind(ITourComposition composition)
@@ -54,10 +54,10 @@ namespace Core.TourModules.BinocularModule
 
         public async UniTask GetInterruption(TourPoint point, CancellationToken cancellationToken)
         {
-            (Texture2D[] left, Texture2D[] right) tmp;
+            (Texture2D[] left, Texture2D[] right) textures;
             try
             {
-                tmp = await UniTask.WhenAll(binocularAssetsProvider.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken),
+                textures = await UniTask.WhenAll(binocularAssetsProvider.GetTexturesForPointLeftEyeAsync(point.Id, cancellationToken),
                     binocularAssetsProvider.GetTexturesForPointRightEyeAsync(point.Id, cancellationToken));
             }
             catch (Exception e)
@@ -65,7 +65,7 @@ namespace Core.TourModules.BinocularModule
                 Debug.Log(e);
                 try
                 {
-                    tmp = await UniTask.WhenAll(
+                    textures = await UniTask.WhenAll(
                         tourAssetsProvider.GetTexturesForPointAsync(point.Id, cancellationToken),
                         tourAssetsProvider.GetTexturesForPointAsync(point.Id, cancellationToken));
                     
@@ -85,7 +85,7 @@ namespace Core.TourModules.BinocularModule
             }
             
             dataToFreeBuffer = dataBuffer;
-            dataBuffer = new BinocularCubemapData(tmp.left, tmp.right);
+            dataBuffer = new BinocularCubemapData(textures.left, textures.right);
         }
 
         private void FreeBinocularCubemapData(BinocularCubemapData data)

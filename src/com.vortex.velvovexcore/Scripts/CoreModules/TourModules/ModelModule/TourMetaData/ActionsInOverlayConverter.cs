@@ -23,17 +23,17 @@ namespace Core.Utils.TourMetaDataDeserializing {
             if (reader.TokenType == JsonToken.Null)
                 return null;
 
-            var type = JObject.Load(reader);
+            var actions = JObject.Load(reader);
 
-            if (type["click"] != null) {
+            if (actions["click"] != null) {
                 try {
-                    if (!string.IsNullOrEmpty(type["click"].Value<string>()))
-                        return type.ToObject<JsonTourMetaData.OverlayJson.ActionInOverlay>(serializer);
+                    if (!string.IsNullOrEmpty(actions["click"].Value<string>()))
+                        return actions.ToObject<JsonTourMetaData.OverlayJson.ActionInOverlay>(serializer);
 
-                    return type.ToObject<JsonTourMetaData.OverlayJson.ActionsInOverlay>(serializer);
+                    return actions.ToObject<JsonTourMetaData.OverlayJson.ActionsInOverlay>(serializer);
                 }
                 catch (Exception) {
-                    return type.ToObject<JsonTourMetaData.OverlayJson.ActionsInOverlay>(serializer);
+                    return actions.ToObject<JsonTourMetaData.OverlayJson.ActionsInOverlay>(serializer);
                 }
             }
 

@@ -16,21 +16,21 @@ namespace Core.Utils.TourMetaDataDeserializing {
             if (reader.TokenType == JsonToken.Null) {
                 return null;
             }
-            var type = JObject.Load(reader);
+            var overlay = JObject.Load(reader);
 
-            if (type["type"] != null) {
-                string value = type["type"].Value<string>();
+            if (overlay["type"] != null) {
+                string type = overlay["type"].Value<string>();
 
-                if(value == "polyline")
-                    return type.ToObject<JsonTourMetaData.OverlayPolylineJson>(serializer);
-                if(value == "polygon")
-                    return type.ToObject<JsonTourMetaData.OverlayPolygonJson>(serializer);
-                if(value == "ellipse")
-                    return type.ToObject<JsonTourMetaData.OverlayEllipseJson>( serializer);
-                if (value == "image")
-                    return type.ToObject<JsonTourMetaData.OverlayImageJson>(serializer);
-                if (value == "text")
-                    return type.ToObject<JsonTourMetaData.OverlayTextJson>(serializer);
+                if(type == "polyline")
+                    return overlay.ToObject<JsonTourMetaData.OverlayPolylineJson>(serializer);
+                if(type == "polygon")
+                    return overlay.ToObject<JsonTourMetaData.OverlayPolygonJson>(serializer);
+                if(type == "ellipse")
+                    return overlay.ToObject<JsonTourMetaData.OverlayEllipseJson>( serializer);
+                if (type == "image")
+                    return overlay.ToObject<JsonTourMetaData.OverlayImageJson>(serializer);
+                if (type == "text")
+                    return overlay.ToObject<JsonTourMetaData.OverlayTextJson>(serializer);
             }
             
             return null;
