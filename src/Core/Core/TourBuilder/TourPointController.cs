@@ -57,14 +57,12 @@ namespace Core.TourBuilder
 
             try
             {
-                var item = available
+                return available
                 .Select(pair => (pair.Value, SqrDistance(pair.Value.Position, position)))
                 .OrderBy(pair => pair.Item2)
                 .Where(pair => pair.Item2 < currDist)
                 .First()
                 .Value;
-
-                return item;
             }
             catch (Exception _)
             {

@@ -198,8 +198,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
             try
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var texs = await assets.GetTexturesForPointAsync(point.Id, cancellationToken);
-                texturesBuffer = texs;
+                texturesBuffer = await assets.GetTexturesForPointAsync(point.Id, cancellationToken);
             }
             catch (Exception e)
             {

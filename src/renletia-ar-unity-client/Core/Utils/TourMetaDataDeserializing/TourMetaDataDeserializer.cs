@@ -44,7 +44,7 @@ namespace Core.Utils.TourMetaDataDeserializing
             var tourBaseUri = string.IsNullOrEmpty(json.tour_baseurl) ? domainUri :
                 urlStartWithRegex.IsMatch(json.tour_baseurl) ? new Uri(json.tour_baseurl) : new Uri(domainUri, json.tour_baseurl.Substring(1));
 
-            var startRotation = json.meta_full.start.q != null ? (Quaternion) json.meta_full.start.q : Quaternion.identity;
+            var startRotation = json.meta_full.start.q != null ? json.meta_full.start.q : Quaternion.identity;
 
             int startSkyboxId;
             if (string.IsNullOrEmpty(json.meta_full.start.skybox)
@@ -117,7 +117,7 @@ namespace Core.Utils.TourMetaDataDeserializing
                         {
                             Title = pair.Value.title != null ? pair.Value.title.Value.GetForLocaleOrDefault(isoLangCode) : string.Empty,
                             Position = pair.Value.pos.Get(),
-                            Rotation = (Quaternion) pair.Value.q,
+                            Rotation = pair.Value.q,
                             Passways = new TourMetaData.Passways(ways),
                             FloorId = pair.Value.floor,
                             Audio = ExtractAudioSlugOptions(pair),

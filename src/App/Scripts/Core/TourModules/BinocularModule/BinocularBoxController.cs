@@ -37,7 +37,7 @@ namespace Core.TourModules.BinocularModule
             box.name = name;
             UnityEngine.Object.Destroy(box.GetComponent<Collider>());
             box.GetComponent<MeshRenderer>().material = material;
-            box.gameObject.layer = layer;
+            box.layer = layer;
             box.transform.localScale = Vector3.one * 5;
             return box;
         }

@@ -62,11 +62,8 @@ namespace Core.TourModules.DollhouseModule
             Debug.Log(
                     $"Количество референсов на текстуры : {compositeMaterial.ReferencesToTextures.Count()}"
             );
-            Texture2D[] textures = await UniTask.WhenAll(compositeMaterial.ReferencesToTextures
+            textures = await UniTask.WhenAll(compositeMaterial.ReferencesToTextures
                     .Select(name => assets.GetTextureAsync(name, cancellationToken)));
-
-            
-            this.textures = textures;
 
             if (cancellationToken.IsCancellationRequested) return;
 

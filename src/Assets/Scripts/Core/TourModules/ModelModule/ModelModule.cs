@@ -43,8 +43,7 @@ namespace Core.TourModules.ModelModule
         {
             List<GameObject> fakes;
 
-            Mesh[] meshes = await assets.GetMeshesAsync(cancellationToken);
-            this.meshes = meshes;
+            meshes = await assets.GetMeshesAsync(cancellationToken);
 
             TourMesh.Build(root, meshes, out boundaries, out fakes);
 
@@ -84,8 +83,7 @@ namespace Core.TourModules.ModelModule
 
             aabb.Recalculate(boundsBuffer);
 
-            var fake = TourBuilder.Hacks.ModelWrapper.Wrap(root);
-            fakes.Add(fake);
+            fakes.Add(TourBuilder.Hacks.ModelWrapper.Wrap(root));
         }
     }
 }

@@ -20,7 +20,7 @@ namespace Core.TourModules.OverlayModule
                 else pos = Vector3.zero;
 
                 if (widget.q != null)
-                    q = (Quaternion)widget.q;
+                    q = widget.q;
                 else q = Quaternion.identity;
             }
 
@@ -32,7 +32,7 @@ namespace Core.TourModules.OverlayModule
                 else this.pos = Vector3.zero;
 
                 if (q != null)
-                    this.q = (Quaternion)q;
+                    this.q = q;
                 else this.q = Quaternion.identity;
             }
         }
@@ -47,15 +47,15 @@ namespace Core.TourModules.OverlayModule
             classes = overlay.@class;
             tooltip = overlay.tooltip;
             actions = overlay.actions != null ? overlay.actions.value : null;
-            if (overlay.type == "polyline" && overlay.OverlayWidget as JsonTourMetaData.OverlayJson.PolylineWidget is { } polyline)
+            if (overlay.type == "polyline" && overlay.OverlayWidget is JsonTourMetaData.OverlayJson.PolylineWidget polyline)
                 widget = new OverlayPolylineWidget(polyline);
-            else if (overlay.type == "polygon" && overlay.OverlayWidget as JsonTourMetaData.OverlayJson.PolygonWidget is { } polygon)
+            else if (overlay.type == "polygon" && overlay.OverlayWidget is JsonTourMetaData.OverlayJson.PolygonWidget polygon)
                 widget = new OverlayPolygonWidget(polygon);
-            else if (overlay.type == "ellipse" && overlay.OverlayWidget as JsonTourMetaData.OverlayJson.EllipseWidget is { } ellipse)
+            else if (overlay.type == "ellipse" && overlay.OverlayWidget is JsonTourMetaData.OverlayJson.EllipseWidget ellipse)
                 widget = new OverlayEllipseWidget(ellipse);
-            else if (overlay.type == "image" && overlay.OverlayWidget as JsonTourMetaData.OverlayJson.ImageWidget is { } image)
+            else if (overlay.type == "image" && overlay.OverlayWidget is JsonTourMetaData.OverlayJson.ImageWidget image)
                 widget = new OverlayImageWidget(image, baseUri);
-            else if (overlay.type == "text" && overlay.OverlayWidget as JsonTourMetaData.OverlayJson.TextWidget is { } text)
+            else if (overlay.type == "text" && overlay.OverlayWidget is JsonTourMetaData.OverlayJson.TextWidget text)
                 widget = new OverlayTextWidget(text);
             else
                 Debug.Log("overlay type unknow: " + overlay.type);

@@ -72,8 +72,7 @@ namespace Core.Utils.ModelImport
                 }
                 else
                 {
-                    var triangulate = MeshExtractorFromObjectsUtils.TriangulateConvex(polygon);
-                    triangles.AddRange(triangulate);
+                    triangles.AddRange(MeshExtractorFromObjectsUtils.TriangulateConvex(polygon));
                 }
             }
 

@@ -100,8 +100,7 @@ namespace Core.Utils.ModelImport
                 v[i - 1] = GetInt(vIndex);
             }
         
-            var polygon = new Polygon(v);
-            return polygon;
+            return new Polygon(v);
         }
         
         public static Polygon ParseUno(List<StringBuilder> line)
@@ -113,8 +112,7 @@ namespace Core.Utils.ModelImport
                 v[i - 1] = GetInt(line[i]);
             }
         
-            var polygon = new Polygon(v);
-            return polygon;
+            return new Polygon(v);
         }
 
         /// <summary>
@@ -133,8 +131,7 @@ namespace Core.Utils.ModelImport
                 vt[i - 1] = GetInt(pair[1]);
             }
         
-            var triangle = new Polygon(v, vt);
-            return triangle;
+            return new Polygon(v, vt);
         }
         
         public static Polygon ParseDuo(List<StringBuilder> line)
@@ -158,8 +155,7 @@ namespace Core.Utils.ModelImport
                 vt[i - 1] = GetInt(line[i].ToString(slash + 1, line[i].Length - slash - 1));
             }
         
-            var triangle = new Polygon(v, vt);
-            return triangle;
+            return new Polygon(v, vt);
         }
 
         /// <summary>
@@ -177,8 +173,7 @@ namespace Core.Utils.ModelImport
                 vt[i - 1] = pair[1].Length > 0 ? GetInt(pair[1]) : 0;
             }
         
-            var triangle = new Polygon(v, vt);
-            return triangle;
+            return new Polygon(v, vt);
         }
         
         public static Polygon ParseTre(List<StringBuilder> line)
@@ -209,8 +204,7 @@ namespace Core.Utils.ModelImport
                 vt[i - 1] = secondSlash > slash + 1 ? GetInt(line[i].ToString(slash + 1, secondSlash - slash - 1)) : 0;
             }
         
-            var triangle = new Polygon(v, vt);
-            return triangle;
+            return new Polygon(v, vt);
         }
 
         /// <summary>

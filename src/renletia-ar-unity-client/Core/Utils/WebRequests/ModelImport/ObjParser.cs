@@ -20,19 +20,13 @@ namespace Core.Utils.ModelImport
 
         public static async Task<(List<ObjectDataBuffer>, VertexDataBuffer)> ParseObjectsAsync(StringBuilder data)
         {
-            var result = (default(List<ObjectDataBuffer>), default(VertexDataBuffer));
-            await Task.Run(() => { result = ParseObjects(data); });
-
-            return result;
+            return await Task.Run(() => ParseObjects(data));
         }
 
         [Obsolete("Removed by ParseObjectsAsync with StringBuilder", false)]
         public static async Task<(List<ObjectDataBuffer>, VertexDataBuffer)> ParseObjectsAsync(string[] raw)
         {
-            var result = (default(List<ObjectDataBuffer>), default(VertexDataBuffer));
-            await Task.Run(() => { result = ParseObjects(raw); });
-
-            return result;
+            return await Task.Run(() => ParseObjects(raw));
         }
 
         public static (List<ObjectDataBuffer>, VertexDataBuffer) ParseObjects(StringBuilder data)

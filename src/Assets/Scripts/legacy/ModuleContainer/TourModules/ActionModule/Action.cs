@@ -206,7 +206,7 @@ namespace Core.TourModules.ActionModule
                 skybox = skyboxOut;
             }
 
-            q = value.q != null ? (Quaternion)value.q : Quaternion.identity;
+            q = value.q != null ? value.q : Quaternion.identity;
         }
     }
 
