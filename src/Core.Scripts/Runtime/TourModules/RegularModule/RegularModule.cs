@@ -127,14 +127,14 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
             }
             else
             {
-                FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = true, Duration = 0.5f });
+                FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = true, Duration = TourObjectConstants.TeleportHalfDurationInSec });
                 try
                 {
-                    await UniTask.Delay(TimeSpan.FromSeconds(0.5), false, PlayerLoopTiming.Update, cancellationToken);
+                    await UniTask.Delay(TimeSpan.FromSeconds(TourObjectConstants.TeleportHalfDurationInSec), false, PlayerLoopTiming.Update, cancellationToken);
                 }
                 catch (OperationCanceledException)
                 {
-                    FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = false, Duration = 0.5f });
+                    FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = false, Duration = TourObjectConstants.TeleportHalfDurationInSec });
                     throw;
                 }
             }
@@ -145,7 +145,7 @@ public IObservable<bool> MoveSmoothlyAsObservable() => moveSmoothlySubject;
             cancellationToken.ThrowIfCancellationRequested();
             movement.Value = false;
             cancellationToken.ThrowIfCancellationRequested();
-            FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = false, Duration = 0.5f });
+            FadeRequestEvent.Invoke(new FadeRequest { IsFadeIn = false, Duration = TourObjectConstants.TeleportHalfDurationInSec });
         }
 
         private async UniTask MoveSmoothly(TourPoint point, float moveDurationInSec, CancellationToken cancellationToken)

@@ -57,7 +57,7 @@ namespace Core.TourModules.DollhouseModule
             }
             
             spectator.FieldOfView = fieldOfView;
-            spectator.TransactionDuration = 1.5f;
+            spectator.TransactionDuration = DollhouseModuleConstants.TransactionDuration;
         }
         
         public void Bind(ITourComposition composition)

@@ -117,7 +117,7 @@ namespace Core.TourModules.BinocularModule
         public async UniTask OnMoveToPoint(TourPoint point, CancellationToken cancellationToken)
         {
             Tween10(this.Token);
-            await UniTask.Delay(TimeSpan.FromSeconds(1.35f), DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
+            await UniTask.Delay(TimeSpan.FromSeconds(BinocularModuleConstants.AlphaTransaction01Delay), DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
             MoveImmediately(point);
             Tween01(this.Token);
         }
@@ -127,7 +127,7 @@ namespace Core.TourModules.BinocularModule
             Tween10Immediately();
             if (!firstPoint)
             {
-                await UniTask.Delay(TimeSpan.FromSeconds(.5f), DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
+                await UniTask.Delay(TimeSpan.FromSeconds(TourObjectConstants.TeleportHalfDurationInSec), DelayType.DeltaTime, PlayerLoopTiming.Update, cancellationToken);
             }
             firstPoint = false;
             MoveImmediately(point);
@@ -137,7 +137,7 @@ namespace Core.TourModules.BinocularModule
         private  async UniTask Tween01(CancellationToken cancellationToken)
         {
             boxController.EnableBoxes();
-            await Tween.DoInOutCubicFloat(binocularMaterialStrategy.SetAlpha, 0, 1, .15f, cancellationToken);
+            await Tween.DoInOutCubicFloat(binocularMaterialStrategy.SetAlpha, 0, 1, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
         }
 
         private void Tween01Immediately()
@@ -148,7 +148,7 @@ namespace Core.TourModules.BinocularModule
 
         public async UniTask Tween10(CancellationToken cancellationToken = new CancellationToken())
         {
-            await Tween.DoInOutCubicFloat(binocularMaterialStrategy.SetAlpha, 1, 0, .15f, cancellationToken);
+            await Tween.DoInOutCubicFloat(binocularMaterialStrategy.SetAlpha, 1, 0, BinocularModuleConstants.AlphaTransactionDuration, cancellationToken);
             boxController.DisableBoxes();
         }
         
